@@ -240,25 +240,25 @@ namespace Fenlalio.Communication.Library.ApproveProcurementContractDispatcherAge
             if (this._budgetSettingsHTMLPrinted != null)
             {
                 // The printed HTML fields arrive wrapped in a CDATA section, and InnerXml keeps
-                // that markup. Values longer than 12 characters lose their last 3 and first 9
-                // characters, so "<![CDATA[<p>x</p>]]>" (20 characters) becomes "<p>x</p>". A
-                // value of 12 characters or fewer, such as an empty "<![CDATA[]]>", is kept
+                // that markup. Values of 12 characters or more lose their last 3 and first 9
+                // characters, so "<![CDATA[<p>x</p>]]>" (20 characters) becomes "<p>x</p>" and an
+                // empty "<![CDATA[]]>" (12 characters) becomes "". Shorter values are kept
                 // unchanged.
-                this._budgetSettingsHTMLPrinted = this._budgetSettingsHTMLPrinted.Length > 12 ? this._budgetSettingsHTMLPrinted.Substring(0, this._budgetSettingsHTMLPrinted.Length - 3).Remove(0, 9) : this._budgetSettingsHTMLPrinted;
+                this._budgetSettingsHTMLPrinted = this._budgetSettingsHTMLPrinted.Length >= 12 ? this._budgetSettingsHTMLPrinted.Substring(0, this._budgetSettingsHTMLPrinted.Length - 3).Remove(0, 9) : this._budgetSettingsHTMLPrinted;
             }
 			this._budgetCommitmentSettingsPrinted = xmlDoc["DataFields"]["budgetCommitmentSettingsPrinted"] != null ? xmlDoc["DataFields"]["budgetCommitmentSettingsPrinted"].InnerXml : null;
             if (this._budgetCommitmentSettingsPrinted != null)
             {
                 // Same trimming as the budget settings HTML: drop 9 leading and 3 trailing
-                // characters only when the value is longer than 12.
-                this._budgetCommitmentSettingsPrinted = this._budgetCommitmentSettingsPrinted.Length > 12 ? this._budgetCommitmentSettingsPrinted.Substring(0, this._budgetCommitmentSettingsPrinted.Length - 3).Remove(0, 9) : this._budgetCommitmentSettingsPrinted;
+                // characters only when the value is 12 or longer.
+                this._budgetCommitmentSettingsPrinted = this._budgetCommitmentSettingsPrinted.Length >= 12 ? this._budgetCommitmentSettingsPrinted.Substring(0, this._budgetCommitmentSettingsPrinted.Length - 3).Remove(0, 9) : this._budgetCommitmentSettingsPrinted;
             }
 			this._questionnaireHTMLPrinted = xmlDoc["DataFields"]["questionnaireHTMLPrinted"] != null ? xmlDoc["DataFields"]["questionnaireHTMLPrinted"].InnerXml : null;
             if (this._questionnaireHTMLPrinted != null)
             {
                 // Same trimming as the budget settings HTML: drop 9 leading and 3 trailing
-                // characters only when the value is longer than 12.
-                this._questionnaireHTMLPrinted = this._questionnaireHTMLPrinted.Length > 12 ? this._questionnaireHTMLPrinted.Substring(0, this._questionnaireHTMLPrinted.Length - 3).Remove(0, 9) : this._questionnaireHTMLPrinted;
+                // characters only when the value is 12 or longer.
+                this._questionnaireHTMLPrinted = this._questionnaireHTMLPrinted.Length >= 12 ? this._questionnaireHTMLPrinted.Substring(0, this._questionnaireHTMLPrinted.Length - 3).Remove(0, 9) : this._questionnaireHTMLPrinted;
             }
 			this._contractExecutionIsVisible = xmlDoc["DataFields"]["contractExecutionIsVisible"] != null ? xmlDoc["DataFields"]["contractExecutionIsVisible"].InnerXml : null;        
         }
