@@ -75,8 +75,6 @@ namespace Fenlalio.Communication.Library.ApproveProcurementContractDispatcherAge
             // result fails when the process info reads its properties.
             ProcurementContract procurementContract = ProcurementContract.Repository.GetProcurementContractByUniqueIdentifier(this._procurementContractUID);
             
-            var ts = "ApproveProcurementContract";
-            
             var application = new ApplicationInfo
             {
                 ClientApplicationDateTime = DateTime.UtcNow,
@@ -101,7 +99,7 @@ namespace Fenlalio.Communication.Library.ApproveProcurementContractDispatcherAge
             // The same business transaction serves as the invocation context for the user service
             // calls and as the context of the approval transaction, so all of them share one
             // session and process.
-            var businessTransaction = new BusinessTransaction(ts, application, session, processInfo, false);
+            var businessTransaction = new BusinessTransaction("ApproveProcurementContract", application, session, processInfo, false);
             
             IRequestCaller invocationContext = businessTransaction;
             
