@@ -127,11 +127,11 @@ namespace Fenlalio.Communication.Library.ApproveProcurementContractDispatcherAge
             // come back, or reading UserName throws.
             using (var usersServiceClient = new UsersServiceClient())
             {
-                var userByCodeMessage = new GetUserAccessByUserAccesCodeRequestMessage(invocationContext)
+                var userAccessByCodeMessage = new GetUserAccessByUserAccesCodeRequestMessage(invocationContext)
                 {
                     UserAccessCode = this._userCode
                 };
-                var responseMessage = usersServiceClient.GetUserAccessByUserAccesCode(userByCodeMessage);
+                var responseMessage = usersServiceClient.GetUserAccessByUserAccesCode(userAccessByCodeMessage);
                 userAccess.UserName = responseMessage.QueryResult.Items.FirstOrDefault().UserName;
             }
             
