@@ -16,7 +16,7 @@ namespace Fenlalio.Communication.Library.ApproveProcurementContractDispatcherAge
     
     internal class ApproveProcurementContractDispatcherAgent : DispatcherAgentBase
     {
-        #region Properties
+        #region Fields
         
         /// <summary>
         /// These fields are overwritten by LoadXmlData on every SendItem call, so one instance
@@ -42,7 +42,7 @@ namespace Fenlalio.Communication.Library.ApproveProcurementContractDispatcherAge
         private string _questionnaireHTMLPrinted;
         private string _contractExecutionIsVisible;
         
-        #endregion Properties
+        #endregion Fields
         
         public override IEnumerable<DeliveryReport> SendItem(OutboxItem item, IEnumerable<CommunicationAddress> targetRecipients, bool isAsyncCall)
         {
